@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace DorriRix.CustomControls
+{
+    public class CircleView : BoxView
+    {
+        public CircleView()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace DorriRix.Models
+{
+    public class SelectedCulture
+    {
+        public string Culture { get; set; }
+    }
+}
