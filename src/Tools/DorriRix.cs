@@ -2,6 +2,7 @@ namespace DorriRix.Tools
 {
     using DorriRix.CustomControls;
     using DorriRix.Pages;
+    using Rg.Plugins.Popup.Extensions;
     using Rg.Plugins.Popup.Pages;
     using Rg.Plugins.Popup.Services;
     using System;
