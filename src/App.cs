@@ -18,6 +18,9 @@ namespace DorriRix
 
         public static INotificationSoapService NotificationSoap { get; set; }
 
+        /// <summary>The phone's push token, set by the platform.</summary>
+        public static string NotificationToken { get; set; }
+
         public App()
         {
             // The saved language applies from the start, as LanguagePopup sets it.
@@ -33,9 +36,7 @@ namespace DorriRix
 
         static string DatabasePath()
         {
-            string folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            Directory.CreateDirectory(folder);
-            return Path.Combine(folder, "DorriRix.db3");
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "DorriRix.db3");
         }
     }
 }

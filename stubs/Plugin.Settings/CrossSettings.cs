@@ -25,7 +25,7 @@ namespace Plugin.Settings
 
     class FileSettings : ISettings
     {
-        static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "settings.txt");
+        static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "settings.txt");
 
         Dictionary<string, string> Read() => File.Exists(FilePath)
             ? File.ReadAllLines(FilePath).Select(l => l.Split(new[] { '=' }, 2)).Where(p => p.Length == 2).ToDictionary(p => p[0], p => p[1])
@@ -37,7 +37,6 @@ namespace Plugin.Settings
         {
             var values = Read();
             values[key] = value;
-            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
             File.WriteAllLines(FilePath, values.Select(p => p.Key + "=" + p.Value));
             return true;
         }

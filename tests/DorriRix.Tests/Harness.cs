@@ -1,0 +1,69 @@
+using DorriRix;
+using DorriRix.Models;
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DorriRix.Tests
+{
+    /// <summary>
+    /// A fresh phone for the tests: its own local application-data folder, an empty database, the
+    /// app started through the phone stand-in.
+    /// </summary>
+    public static class Harness
+    {
+        [ModuleInitializer]
+        public static void NewPhoneFolder()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "dorririx-tests-" + Guid.NewGuid()));
+        }
+
+        public static string ServerAddress = "http://127.0.0.1:9/";
+
+        /// <summary>Empties the phone's database.</summary>
+        public static void Fresh()
+        {
+            foreach (Profile profile in App.Database.GetProfileAsync().Result)
+                App.Database.DeleteProfileAsync(profile).Wait();
+            foreach (Notification notification in App.Database.GetNotificationsAsync().Result)
+                App.Database.DeleteNotificationByRefCodeAsync(notification.RefCode).Wait();
+        }
+
+        public static Phone.Phone StartPhone()
+        {
+            var phone = new Phone.Phone();
+            phone.Start(ServerAddress);
+            return phone;
+        }
+
+        /// <summary>Saves a profile as AddPopupThree does: encrypted, with its name and password.</summary>
+        public static void SaveProfile(string name, string profileId, string password = null)
+        {
+            var profile = new Profile
+            {
+                ProfileName = name, ProfileId = profileId, ProfilePass = password, NameSurname = "Test User",
+                SecretKey = "3132333435363738393031323334353637383930", OtpDigit = "6", TimeStep = "30",
+                LogoPath = "http://127.0.0.1/logo.png", NotifServiceAddress = ServerAddress, NotifServiceAddress2 = "", PassReq = "0"
+            };
+            profile.ProfileInfoEncrypt();
+            App.Database.SaveProfileAsync(profile).Wait();
+        }
+
+        /// <summary>Repeats the screen until it holds text (async work may still be under way).</summary>
+        public static string WaitFor(this Phone.Phone phone, string text, int ms = 10000)
+        {
+            string screen = phone.Do("");
+            for (int waited = 0; !screen.Contains(text) && waited < ms; waited += 200)
+            {
+                Thread.Sleep(200);
+                screen += phone.Do("");
+            }
+            Assert.Contains(text, screen);
+            return screen;
+        }
+    }
+}
