@@ -2,6 +2,7 @@ using DorriRix.Helpers;
 using DorriRix.Models;
 using Plugin.Multilingual;
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using Xamarin.Forms;
@@ -12,11 +13,11 @@ namespace DorriRix
     {
         public static ProfileDatabase Database { get; } = new ProfileDatabase(DatabasePath());
 
-        public static IProfileSoapService ProfileSoapService { get; set; }
+        public static IProfileSoapService ProfileSoapService { get; set; } = new Services.ProfileSoapService();
 
-        public static IMobileProfileSoap MobileProfileSoap { get; set; }
+        public static IMobileProfileSoap MobileProfileSoap { get; set; } = new Services.MobileProfileSoap();
 
-        public static INotificationSoapService NotificationSoap { get; set; }
+        public static INotificationSoapService NotificationSoap { get; set; } = new Services.NotificationSoapService();
 
         /// <summary>The phone's push token, set by the platform.</summary>
         public static string NotificationToken { get; set; }
@@ -30,8 +31,21 @@ namespace DorriRix
             MainPage = new NavigationPage(new MainPage());
         }
 
-        public static void SendNotificationToken()
+        /// <summary>
+        /// Registers the push token with the notification service of each stored profile, with the
+        /// list of all their IDs. A failed send is left for the next profile added.
+        /// </summary>
+        public static async void SendNotificationToken()
         {
+            try
+            {
+                List<string> profileIDs = await Database.GetProfileIDListAsync();
+                foreach (string profileID in profileIDs)
+                    await NotificationSoap.SetNotificationTokensAsync(profileID, string.Join(",", profileIDs), NotificationToken, Device.RuntimePlatform);
+            }
+            catch (Exception)
+            {
+            }
         }
 
         static string DatabasePath()

@@ -262,7 +262,7 @@ namespace DorriRix
                 {
                     if (profileR.CreateProfileCredentialResult.Substring(0, 3) == "ID:")
                     {
-                        TempClass.ProfilePass = "<PROFILE_CREDENTIAL_PASSWORD>";
+                        TempClass.ProfilePass = "PROFILE_KEY_PLACEHOLDER";
                         TempClass.Credential = Crypto.Process.Decrypt(profileR.CreateProfileCredentialResult.Substring(3), TempClass.ProfilePass);
                         var profile = await App.ProfileSoapService.GetProfile(TempClass.Credential);
                         if (profile.ErrorCode == "")

@@ -2,6 +2,8 @@ using DorriRix;
 using DorriRix.Models;
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Xunit;
@@ -11,8 +13,8 @@ using Xunit;
 namespace DorriRix.Tests
 {
     /// <summary>
-    /// A fresh phone for the tests: its own local application-data folder, an empty database, the
-    /// app started through the phone stand-in.
+    /// The MFA server stand-in on a free loopback port, and a fresh phone for the tests: its own
+    /// local application-data folder, an empty database, the app started through the phone stand-in.
     /// </summary>
     public static class Harness
     {
@@ -22,7 +24,25 @@ namespace DorriRix.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "dorririx-tests-" + Guid.NewGuid()));
         }
 
-        public static string ServerAddress = "http://127.0.0.1:9/";
+        public static readonly string ServerAddress = FreeLoopbackAddress();
+
+        public static readonly MfaServer.Server Server = StartServer();
+
+        static string FreeLoopbackAddress()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return $"http://127.0.0.1:{port}/";
+        }
+
+        static MfaServer.Server StartServer()
+        {
+            var server = new MfaServer.Server(ServerAddress);
+            server.Start();
+            return server;
+        }
 
         /// <summary>Empties the phone's database.</summary>
         public static void Fresh()
