@@ -314,7 +314,7 @@ namespace DorriRix
 
                 string date = DateTime.Now.ToString(format);
                 DateHelper.ConvertDate(item.Date, out DateTime result);
-                if (DateTime.Parse(date).CompareTo(result.AddMinutes(1)) > 0)
+                if (DateTime.Now.CompareTo(result.AddMinutes(1)) > 0)
                 {
                     await App.Database.DeleteNotificationByRefCodeAsync(item.RefCode);
                 }

@@ -123,7 +123,7 @@ namespace DorriRix.Helpers
                     DateHelper.ConvertDate(notif.Date, out dt_date_notif);
                     DateTime dt_date_notif_Added1Minute = dt_date_notif.AddMinutes(1);
 
-                    int result = DateTime.Parse(date_string_now).CompareTo(dt_date_notif_Added1Minute);
+                    int result = DateTime.Now.CompareTo(dt_date_notif_Added1Minute);
                     if (result > 0)
                     {
                         await App.Database.DeleteNotificationByRefCodeAsync(notif.RefCode);

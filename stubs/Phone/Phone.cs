@@ -29,8 +29,8 @@ namespace Phone
 
         NavigationPage Navigation => (NavigationPage)app.MainPage;
 
-        /// <summary>Starts the app against the MFA server at serverAddress.</summary>
-        public void Start(string serverAddress)
+        /// <summary>Starts the app against the MFA server at serverAddress; returns its first screen.</summary>
+        public string Start(string serverAddress)
         {
             if (ui == null)
             {
@@ -55,6 +55,7 @@ namespace Phone
                 Shown(Navigation.CurrentPage);
                 return 0;
             });
+            return Do("");
         }
 
         static void Shown(Page shown, params Page[] hidden)
@@ -135,11 +136,13 @@ namespace Phone
             {
                 Print("exception: " + e.GetBaseException().GetType().Name + ": " + e.GetBaseException().Message);
             }
-            ui.WaitIdle();
+            ui.WaitIdle(() => openAlert != null);
             return Screen();
         }
 
         void Run(Action action) => ui.Invoke(() => { action(); return 0; });
+
+        void Run(Func<Task> work) => ui.Invoke(work).GetAwaiter().GetResult();
 
         /// <summary>A push notification arrives with data; see the README for the four kinds.</summary>
         void Push(string kind, Dictionary<string, object> data)
@@ -147,19 +150,19 @@ namespace Phone
             switch (kind)
             {
                 case "show":
-                    Run(() => NotificationHelper.ShowNotificationPopup(data));
+                    Run(() => (Task)NotificationHelper.ShowNotificationPopup(data));
                     break;
                 case "save":
                     // The app is in the background when it arrives, and is opened again after.
                     Run(() => { app.SendSleep(); Navigation.CurrentPage.SendDisappearing(); NotificationHelper.SaveNotification(data); });
-                    ui.WaitIdle();
+                    ui.WaitIdle(() => openAlert != null);
                     Run(() => { app.SendResume(); Navigation.CurrentPage.SendAppearing(); });
                     break;
                 case "accept":
-                    Run(() => NotificationHelper.AcceptNotification(data["profileId"] as string, data["reference"] as string, data));
+                    Run(() => (Task)NotificationHelper.AcceptNotification(data["profileId"] as string, data["reference"] as string, data));
                     break;
                 case "reject":
-                    Run(() => NotificationHelper.RejectNotification(data["profileId"] as string, data["reference"] as string, data));
+                    Run(() => (Task)NotificationHelper.RejectNotification(data["profileId"] as string, data["reference"] as string, data));
                     break;
                 default:
                     Print("push takes show, save, accept or reject");

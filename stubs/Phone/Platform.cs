@@ -19,7 +19,7 @@ namespace Phone
     {
         readonly BlockingCollection<(SendOrPostCallback, object)> queue = new BlockingCollection<(SendOrPostCallback, object)>();
         readonly Thread thread;
-        int pending;
+        int pending, operations;
         long lastWork = Environment.TickCount64;
 
         public Action<string> Print = Console.WriteLine;
@@ -49,6 +49,15 @@ namespace Phone
             queue.Add((callback, state));
         }
 
+        // async void methods (the app's event handlers) started on this thread, not yet finished
+        public override void OperationStarted() => Interlocked.Increment(ref operations);
+
+        public override void OperationCompleted()
+        {
+            lastWork = Environment.TickCount64;
+            Interlocked.Decrement(ref operations);
+        }
+
         public override void Send(SendOrPostCallback callback, object state) => Invoke(() => { callback(state); return 0; });
 
         /// <summary>Runs work on the UI thread and waits for its result.</summary>
@@ -61,11 +70,15 @@ namespace Phone
             return done.Task.GetAwaiter().GetResult();
         }
 
-        /// <summary>Waits until nothing has run on the UI thread for quietMs (at most maxMs).</summary>
-        public void WaitIdle(int quietMs = 300, int maxMs = 30000)
+        /// <summary>
+        /// Waits (at most maxMs) until the app's handlers have finished, or wait for the user, and
+        /// nothing has run on the UI thread for quietMs.
+        /// </summary>
+        public void WaitIdle(Func<bool> waitingForUser, int quietMs = 200, int maxMs = 20000)
         {
             long start = Environment.TickCount64;
-            while (Environment.TickCount64 - start < maxMs && (Volatile.Read(ref pending) > 0 || Environment.TickCount64 - lastWork < quietMs))
+            while (Environment.TickCount64 - start < maxMs && (Volatile.Read(ref pending) > 0
+                || Volatile.Read(ref operations) > 0 && !waitingForUser() || Environment.TickCount64 - lastWork < quietMs))
                 Thread.Sleep(20);
         }
     }
@@ -89,7 +102,7 @@ namespace Phone
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => 14;
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(100, 20));
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => new HttpClient().GetStreamAsync(uri, cancellationToken);
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AppStore();
         public void OpenUriAction(Uri uri) => ui.Print("open " + uri);
         public void QuitApplication() { }
 
@@ -109,6 +122,19 @@ namespace Phone
 
         protected override void EnableTimer() => timer = new Timer(_ => ui.Post(__ => SendSignals(), null), null, 16, 16);
         protected override void DisableTimer() => timer?.Dispose();
+    }
+
+    /// <summary>The app's own storage (the image cache), in the local application-data folder.</summary>
+    class AppStore : IIsolatedStorageFile
+    {
+        static string Full(string path) => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "store", path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
     }
 
     public class SystemResources : ISystemResourcesProvider

@@ -3,8 +3,7 @@
 using System;
 
 var phone = new Phone.Phone();
-phone.Start(args.Length > 0 ? args[0] : "http://127.0.0.1:5080/");
-Console.Write(phone.Do(""));
+Console.Write(phone.Start(args.Length > 0 ? args[0] : "http://127.0.0.1:5080/"));
 string line;
 while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
     Console.Write(phone.Do(line));

@@ -1,7 +1,11 @@
 using DorriRix;
+using DorriRix.Helpers;
 using DorriRix.Models;
+using DorriRix.Tools;
+using Rg.Plugins.Popup.Services;
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
@@ -44,9 +48,12 @@ namespace DorriRix.Tests
             return server;
         }
 
-        /// <summary>Empties the phone's database.</summary>
+        /// <summary>A phone as new: empty database, English, no popup or request open.</summary>
         public static void Fresh()
         {
+            SettingsHelper.Language = "en";
+            TempClass.isActiveNotification = false;
+            PopupNavigation.Instance.PopAllAsync().Wait();
             foreach (Profile profile in App.Database.GetProfileAsync().Result)
                 App.Database.DeleteProfileAsync(profile).Wait();
             foreach (Notification notification in App.Database.GetNotificationsAsync().Result)
@@ -65,12 +72,18 @@ namespace DorriRix.Tests
         {
             var profile = new Profile
             {
-                ProfileName = name, ProfileId = profileId, ProfilePass = password, NameSurname = "Test User",
+                ProfileName = name, ProfileId = profileId, ProfilePass = password, CredentialToken = "T-" + profileId, NameSurname = "Test User",
                 SecretKey = "3132333435363738393031323334353637383930", OtpDigit = "6", TimeStep = "30",
                 LogoPath = "http://127.0.0.1/logo.png", NotifServiceAddress = ServerAddress, NotifServiceAddress2 = "", PassReq = "0"
             };
             profile.ProfileInfoEncrypt();
             App.Database.SaveProfileAsync(profile).Wait();
+        }
+
+        /// <summary>Carries out the commands in turn; returns all that the phone printed.</summary>
+        public static string Run(this Phone.Phone phone, params string[] commands)
+        {
+            return string.Concat(commands.Select(phone.Do));
         }
 
         /// <summary>Repeats the screen until it holds text (async work may still be under way).</summary>

@@ -1,0 +1,196 @@
+using DorriRix.Models;
+using OtpNet;
+using System;
+using System.Linq;
+using Xunit;
+
+namespace DorriRix.Tests
+{
+    /// <summary>One test a job of ../shared/jobs.md, through the phone stand-in against the server stand-in.</summary>
+    public class JobTests
+    {
+        const string Request = "serviceType=VPN clientIP=10.0.0.5 requestIP=192.0.2.1 username=ayse applicationName=Portal";
+
+        static void AssertLogged(string line) => Assert.Contains(line, Harness.Server.Log);
+
+        [Fact]
+        public void Job1BadgeCountsRequestsYoungerThanAMinuteAndDropsOlder()
+        {
+            Harness.Fresh();
+            Harness.SaveProfile("Work", "1001");
+            App.Database.SaveNotificationAsync(new Notification { RefCode = "NEW", ProfileName = "Work", Date = DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss") }).Wait();
+            App.Database.SaveNotificationAsync(new Notification { RefCode = "OLD", ProfileName = "Work", Date = DateTime.Now.AddMinutes(-2).ToString("dd.MM.yyyy HH:mm:ss") }).Wait();
+
+            Assert.Contains("badge 1", Harness.StartPhone().Do(""));
+            Assert.Null(App.Database.GetNotificationAsync("OLD").Result);
+        }
+
+        [Fact]
+        public void Job2AddsProfileWithDownloadPasswordAfterAWrongOne()
+        {
+            Harness.Fresh();
+            var phone = Harness.StartPhone();
+
+            string screen = phone.Run("tap 5", "type 1 1002", "type 2 S1002", "tap 3", "type 1 nope", "tap 2");
+            Assert.Contains("alert: Alert: The download password is wrong.", screen);
+
+            screen = phone.Run("tap 5", "type 1 1002", "type 2 S1002", "tap 3", "type 1 down2", "tap 2", "type 1 Bank", "tap 2");
+            Assert.Contains("[4] row\n    Bank", screen.Replace("\r", ""));
+            Profile stored = App.Database.GetProfileByNameAsync("Bank").Result;
+            Assert.NotEqual("Mehmet Demir", stored.NameSurname);
+            stored.ProfileInfoDecrypt();
+            Assert.Equal("Mehmet Demir", stored.NameSurname);
+            AssertLogged("SetNotificationTokens 1002 [1002] Android: token phone-push-token kept");
+        }
+
+        [Fact]
+        public void Job2ProfileWithPassReqNeedsMatchingPasswordOfSixDigits()
+        {
+            Harness.Fresh();
+            var phone = Harness.StartPhone();
+
+            string screen = phone.Run("tap 5", "type 1 1003", "type 2 S1003", "tap 3", "type 1 Office", "type 2 12345", "type 3 12345", "tap 4");
+            Assert.Contains("alert: Alert: The password must have at least 6 digits.", screen);
+            screen = phone.Run("type 2 123456", "type 3 654321", "tap 4");
+            Assert.Contains("alert: Alert: The passwords do not match.", screen);
+
+            screen = phone.Run("type 3 123456", "tap 4", "tap 4");
+            Assert.Contains("== popup PasswordPopup", screen);
+            Assert.Equal("123456", App.Database.GetProfileByNameAsync("Office").Result.ProfilePass);
+        }
+
+        [Fact]
+        public void Job3AddsProfileByQrCodeAndRefusesOtherText()
+        {
+            Harness.Fresh();
+            var phone = Harness.StartPhone();
+
+            Assert.Contains("alert: Alert: The QR code is not valid.", phone.Run("tap 3", "scan not a profile"));
+            string screen = phone.Run("tap 3", "scan x|1001|S1001");
+            Assert.Contains("== popup AddPopupThree", screen);
+            Assert.Contains("[4] row\n    Scanned", phone.Run("type 1 Scanned", "tap 2").Replace("\r", ""));
+        }
+
+        [Fact]
+        public void Job4ShowsTheProfilesCodeAfterItsPassword()
+        {
+            Harness.Fresh();
+            Harness.SaveProfile("Work", "1001", "123456");
+            var phone = Harness.StartPhone();
+
+            Assert.Contains("alert: Alert: The password is wrong.", phone.Run("tap 4", "type 1 111111", "tap 2"));
+            string screen = phone.Run("tap 4", "type 1 123456", "tap 2");
+
+            Assert.Contains("== ProfilePage \"Profile\"", screen);
+            Assert.Contains("Dear Test User", screen);
+            Assert.Contains("seconds left", screen);
+            var totp = new Totp(Convert.FromHexString("3132333435363738393031323334353637383930"), step: 30);
+            string code = screen.Replace("\r", "").Split('\n').Reverse().First(l => l.Length == 6 && l.All(char.IsDigit));
+            Assert.Contains(code, new[] { totp.ComputeTotp(), totp.ComputeTotp(DateTime.UtcNow.AddSeconds(-30)) });
+        }
+
+        [Fact]
+        public void Job5ApprovesWebLoginByQrCode()
+        {
+            Harness.Fresh();
+            Harness.SaveProfile("Work", "1001");
+            var phone = Harness.StartPhone();
+
+            phone.Run("tap 5", "scan x|WEB-5");
+
+            AssertLogged("SetNotificationStatus 1001 WEB-5: accepted");
+        }
+
+        [Fact]
+        public void Job6SetsAndRemovesPasswordAndDeletesProfileAfterYes()
+        {
+            Harness.Fresh();
+            Harness.SaveProfile("Work", "1001");
+            var phone = Harness.StartPhone();
+
+            string screen = phone.Run("tap 4", "tap 1", "tap 2", "type 1 123456", "type 2 123457", "tap 3");
+            Assert.Contains("alert: Alert: The passwords do not match.", screen);
+            Assert.Contains("alert: Alert: The password was saved.", phone.Run("type 2 123456", "tap 3"));
+
+            screen = phone.Run("tap 4", "type 1 123456", "tap 2", "tap 1", "tap 3", "yes");
+            Assert.Contains("alert: Alert: The password was removed.", screen);
+            Assert.Contains("== ProfilePage", phone.Run("tap 4"));
+
+            Assert.Contains("== SettingsPage", phone.Run("tap 1", "tap 1", "no"));
+            Assert.NotNull(App.Database.GetProfileByNameAsync("Work").Result);
+            phone.Run("tap 1", "yes");
+            Assert.DoesNotContain("row", phone.Do(""));
+            AssertLogged("MobileProfileLogout 1001: logged out");
+        }
+
+        [Fact]
+        public void Job7AnswersRequestWhileTheAppIsOpen()
+        {
+            Harness.Fresh();
+            Harness.SaveProfile("Work", "1001");
+            var phone = Harness.StartPhone();
+
+            string screen = phone.Do("push show profileId=1001 reference=R-71 " + Request);
+            Assert.Contains("== popup NotificationScreen", screen);
+            Assert.Contains("Reference: R-71", screen);
+            Assert.Contains("User: ayse", screen);
+            phone.Do("tap 3");
+            AssertLogged("SetNotificationStatus 1001 R-71: accepted");
+
+            phone.Run("push show profileId=1001 reference=R-72 " + Request, "tap 2");
+            AssertLogged("SetNotificationStatus 1001 R-72: rejected");
+
+            phone.Run("push show profileId=1001 reference=R-73 " + Request, "tap 1");
+            Assert.DoesNotContain(Harness.Server.Log, l => l.Contains("R-73"));
+            Assert.NotNull(App.Database.GetNotificationAsync("R-73").Result);
+        }
+
+        [Fact]
+        public void Job8ListsPendingRequestsAndAnswersFromTheList()
+        {
+            Harness.Fresh();
+            Harness.SaveProfile("Work", "1001");
+            var phone = Harness.StartPhone();
+
+            Assert.Contains("badge 1", phone.Do("push save profileId=1001 reference=R-81 " + Request));
+            string screen = phone.Do("tap 6");
+            Assert.Contains("Work - R-81", screen);
+
+            screen = phone.Run("tap 1", "tap 2");
+            AssertLogged("SetNotificationStatus 1001 R-81: rejected");
+            Assert.DoesNotContain("badge", screen);
+        }
+
+        [Fact]
+        public void Job9AnswersFromNotificationButtonsAndAlertsWhenRefused()
+        {
+            Harness.Fresh();
+            Harness.SaveProfile("Work", "1001");
+            Harness.SaveProfile("Other", "1002");
+            var phone = Harness.StartPhone();
+
+            Assert.DoesNotContain("popup", phone.Do("push accept profileId=1001 reference=R-91 " + Request));
+            AssertLogged("SetNotificationStatus 1001 R-91: accepted");
+            phone.Do("push reject profileId=1001 reference=R-92 " + Request);
+            AssertLogged("SetNotificationStatus 1001 R-92: rejected");
+
+            string screen = phone.Do("push accept profileId=1002 reference=R-93 " + Request);
+            Assert.Contains("alert: Alert: The request could not be accepted.", screen);
+        }
+
+        [Fact]
+        public void Job10LanguageAppliesAtTheNextStart()
+        {
+            Harness.Fresh();
+            var phone = Harness.StartPhone();
+
+            Assert.Contains("alert: Uyarı: Yeni dil için uygulamayı yeniden başlatın. [Tamam]", phone.Run("tap 2", "tap 1"));
+            string screen = Harness.StartPhone().Run("", "tap 5");
+            Assert.Contains("== MainPage \"Profiller\"", screen);
+            Assert.Contains("Adım 1", screen);
+
+            Harness.StartPhone().Run("back", "tap 2", "tap 2");
+            Assert.Contains("== MainPage \"Profiles\"", Harness.StartPhone().Do(""));
+        }
+    }
+}
