@@ -332,9 +332,9 @@ namespace DorriRix.Tools
         public Models.NotificationModel notModel { get; set; }
         public PasswordPopup(bool Notification, string type = "", Models.NotificationModel model = null, string profileName = null)
         {
-            // Set on creation, but only the back button and background tap reset it here. A
-            // successful submit leaves it set, and the request popup it opens keeps it set.
-            TempClass.isActiveNotification = true;
+            // Set for a request only; the back button, background tap and a wrong password reset
+            // it, and the request popup a right password opens keeps it set.
+            if (Notification) TempClass.isActiveNotification = true;
             Frame outerFrame = new Frame
             {
                 CornerRadius = 10,
@@ -495,6 +495,7 @@ namespace DorriRix.Tools
             else
             {
                 await Navigation.PopPopupAsync();
+                TempClass.isActiveNotification = false;
                 await Application.Current.MainPage.DisplayAlert(AppResources.Alert, AppResources.PasswordWrong, AppResources.OK);
             }
         }

@@ -179,6 +179,24 @@ namespace DorriRix.Tests
         }
 
         [Fact]
+        public void Job9ButtonsStillAnswerAfterPasswordPopups()
+        {
+            Harness.Fresh();
+            Harness.SaveProfile("Work", "1001");
+            Harness.SaveProfile("Bank", "1003", "123456");
+            var phone = Harness.StartPhone();
+
+            Assert.Contains("== ProfilePage", phone.Run("tap 6", "type 1 123456", "tap 2"));
+            phone.Do("back");
+            phone.Do("push accept profileId=1001 reference=R61 " + Request);
+            AssertLogged("SetNotificationStatus 1001 R61: accepted");
+
+            Assert.Contains("The password is wrong.", phone.Run("push show profileId=1003 reference=R62 " + Request, "type 1 111111", "tap 2"));
+            phone.Do("push reject profileId=1001 reference=R63 " + Request);
+            AssertLogged("SetNotificationStatus 1001 R63: rejected");
+        }
+
+        [Fact]
         public void Job10LanguageAppliesAtTheNextStart()
         {
             Harness.Fresh();
