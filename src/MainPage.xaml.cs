@@ -145,14 +145,16 @@ namespace DorriRix
                     }
                     else
                     {
-                        await Navigation.PopPopupAsync();
+                        if (PopupNavigation.Instance.PopupStack.Contains(_loadings))
+                            await Navigation.PopPopupAsync();
                         await Application.Current.MainPage.DisplayAlert(AppResources.Alert, AppResources.CameraNotAllow, AppResources.OK);
                     }
                 }
             }
             else
             {
-                await Navigation.PopPopupAsync();
+                if (PopupNavigation.Instance.PopupStack.Contains(_loadings))
+                    await Navigation.PopPopupAsync();
                 await Application.Current.MainPage.DisplayAlert(AppResources.Alert, AppResources.CameraNotAccessible, AppResources.OK);
             }
         }

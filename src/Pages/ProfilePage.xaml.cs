@@ -61,16 +61,14 @@ namespace DorriRix.Pages
                 timerProgress.Progress += progressStep;
                 timerLabel.Text = tempTime.ToString() + AppResources.PassRefresh_Text;
             });
-            // Zero means a new period has just begun, so the code is regenerated only then.
-            if (time == 0)
+            // A position inside the period lower than at the last tick means a new period has
+            // begun, even when a tick skipped its first second, so the code is regenerated then.
+            int lastTime = time;
+            CalculateTime();
+            if (time < lastTime)
             {
                 GenerateOTP();
                 progressStep = 1.0 / tempTime;
-                CalculateTime();
-            }
-            else
-            {
-                CalculateTime();
             }
         }
         public int CalculateTime()
@@ -115,6 +113,10 @@ namespace DorriRix.Pages
         {
             base.OnAppearing();
             profileLogo.Source = ImageSource.FromUri(new Uri(profile.LogoPath));
+            // The code and the bar start again for the current period, which may have changed
+            // while the page was hidden.
+            progressStep = 1.0 / CalculateTime();
+            GenerateOTP();
             timer.Interval = 1000;
             timer.Enabled = true;
             // Removing first keeps a single subscription when the page appears again.

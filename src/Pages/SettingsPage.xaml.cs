@@ -78,8 +78,8 @@ namespace DorriRix.Pages
         }
 
         /// <summary>
-        /// The local row is deleted before the server logout, so a failed logout leaves the profile
-        /// already removed from the database unless the else branch saves it again.
+        /// The local row is deleted before the server logout, so a failed credential or logout
+        /// saves the profile again (encrypted) before the error is shown.
         /// </summary>
         private async void DeleteProfile()
         {
@@ -96,7 +96,8 @@ namespace DorriRix.Pages
                         try
                         {
                             // A credential built from ProfileId and CredentialToken is required
-                            // before logout; a null result ends the delete with an error.
+                            // before logout; a null result restores the profile and ends the delete
+                            // with an error.
                             var rsp = await App.MobileProfileSoap.CreateCredential(Tools.TempClass.profile.ProfileId, Tools.TempClass.profile.CredentialToken);
                             if (rsp.CreateProfileCredentialResult != null)
                             {
@@ -120,6 +121,9 @@ namespace DorriRix.Pages
                             }
                             else
                             {
+                                Profile restored = new Profile(Tools.TempClass.profile);
+                                restored.ProfileInfoEncrypt();
+                                await App.Database.SaveProfileAsync(restored);
                                 ProfileSettings.SelectedItem = null;
                                 await Navigation.PopPopupAsync();
                                 await App.Current.MainPage.DisplayAlert(AppResources.DeleteProfile, AppResources.ErrorDeleteProfile, AppResources.OK);
@@ -127,6 +131,9 @@ namespace DorriRix.Pages
                         }
                         catch
                         {
+                            Profile restored = new Profile(Tools.TempClass.profile);
+                            restored.ProfileInfoEncrypt();
+                            await App.Database.SaveProfileAsync(restored);
                             ProfileSettings.SelectedItem = null;
                             await Navigation.PopPopupAsync();
                             await App.Current.MainPage.DisplayAlert(AppResources.DeleteProfile, AppResources.ErrorDeleteProfile, AppResources.OK);
@@ -156,9 +163,9 @@ namespace DorriRix.Pages
                 {
                     Tools.Loading lp = new Tools.Loading();
                     await Navigation.PushPopupAsync(lp);
-                    // This is the shared TempClass profile itself, so ProfilePass stays null in
-                    // memory even if the save fails.
-                    var profile = Tools.TempClass.profile;
+                    // A copy of the shared TempClass profile is encrypted and saved, so a failed
+                    // save leaves the profile in memory as it was.
+                    var profile = new Profile(Tools.TempClass.profile);
                     profile.ProfilePass = null;
                     profile.ProfileInfoEncrypt();
                     // A save that reports zero affected rows is treated as a failure.

@@ -136,6 +136,7 @@ namespace DorriRix.Tools
         /// </summary>
         protected override void OnAppearing() {
             profileNumber.Focus();            
+            submit.Clicked -= Submit_Clicked;
             submit.Clicked += Submit_Clicked;
         }
 
@@ -167,8 +168,19 @@ namespace DorriRix.Tools
             await this.Navigation.PushPopupAsync(loading);
 
             // CheckProfileInfo only returns codes 1 to 4. Any other code would leave the loading
-            // popup open.
-            switch ((await CheckProfileInfo()).ErrorCode)
+            // popup open; a failed service call closes it and shows the download error.
+            ErrorModels info;
+            try
+            {
+                info = await CheckProfileInfo();
+            }
+            catch (Exception)
+            {
+                await Navigation.PopPopupAsync();
+                await Application.Current.MainPage.DisplayAlert(AppResources.Alert, AppResources.ErrorProfileDownload, AppResources.OK);
+                return;
+            }
+            switch (info.ErrorCode)
             {
                 case 1:
                     await Navigation.PopPopupAsync();

@@ -273,11 +273,13 @@ namespace DorriRix.Tools
         }
 
         /// <summary>
-        /// The handler is attached on appearing, and the keyboard opens on the name field.
+        /// The handler is attached on appearing (removed first, so it is attached once), and the
+        /// keyboard opens on the name field.
         /// </summary>
         protected override void OnAppearing()
         {
             profileName.Focus();
+            submit.Clicked -= Submit_Clicked;
             submit.Clicked += Submit_Clicked;
         }
 

@@ -116,11 +116,13 @@ namespace DorriRix.Tools
 
         /// <summary>
         /// Focus goes to the password entry so the keyboard opens at once. The submit handler is
-        /// attached here, on each appearance, not in the constructor.
+        /// attached here, on each appearance, not in the constructor; removing it first keeps one
+        /// subscription.
         /// </summary>
         protected override void OnAppearing()
         {
             downPass.Focus();
+            submit.Clicked -= Submit_Clicked;
             submit.Clicked += Submit_Clicked;
         }
 
@@ -146,7 +148,17 @@ namespace DorriRix.Tools
                 // clear stack.
                 await Navigation.PopPopupAsync();
                 await Navigation.PushPopupAsync(loading);
-                ErrorModels sonuc = await CheckProfileInfo();
+                ErrorModels sonuc;
+                try
+                {
+                    sonuc = await CheckProfileInfo();
+                }
+                catch (Exception)
+                {
+                    await Navigation.PopPopupAsync();
+                    await Application.Current.MainPage.DisplayAlert(AppResources.Alert, AppResources.ErrorProfileDownload, AppResources.OK);
+                    return;
+                }
                 await Navigation.PopPopupAsync();
                 // The result code comes from CheckProfileInfo: 1 means the profile loaded, 2 means
                 // the service returned an error string, and 3 means decryption yielded an empty

@@ -144,12 +144,15 @@ namespace DorriRix.Tools
         }
 
         /// <summary>
-        /// Handlers are attached on each appearance, not in the constructor.
+        /// Handlers are attached on each appearance, not in the constructor; removing them first
+        /// keeps a single subscription when the popup appears again.
         /// </summary>
         protected override void OnAppearing()
         {
             newPassword.Focus();
+            submit.Clicked -= Submit_Clicked;
             submit.Clicked += Submit_Clicked;
+            cancel.Clicked -= Cancel_Clicked;
             cancel.Clicked += Cancel_Clicked;
         }
 
@@ -176,10 +179,10 @@ namespace DorriRix.Tools
                     // The minimum length is counted in characters. Five digits fail and six pass.
                     if (newPassword.Text.Length >= 6)
                     {
-                        // The new password is written into the shared TempClass.profile before
-                        // encryption. It stays there even if the save below fails.
-                        TempClass.profile.ProfilePass = newPassword.Text;
+                        // The new password goes into a copy of the shared TempClass.profile, and
+                        // into TempClass.profile itself only once the save below succeeds.
                         Profile profile = new Profile(TempClass.profile);
+                        profile.ProfilePass = newPassword.Text;
                         // Encryption runs on the Profile built from TempClass.profile, and that
                         // Profile is the object saved.
                         profile.ProfileInfoEncrypt();
@@ -187,6 +190,7 @@ namespace DorriRix.Tools
                         // less shows the not-saved alert and leaves the popup open.
                         if (await App.Database.SaveProfileAsync(profile) > 0)
                         {
+                            TempClass.profile.ProfilePass = newPassword.Text;
                             // The popup is popped first, then the navigation stack is cleared to
                             // root. The confirmation alert is shown last, over the root page.
                             await Navigation.PopPopupAsync();

@@ -236,13 +236,15 @@ namespace DorriRix.Tools
         }
 
         /// <summary>
-        /// Handlers are attached on every appearance, so a popup that appears twice gets each
-        /// handler twice and sends the answer twice per tap.
+        /// Handlers are attached on every appearance, removed first so that a popup that appears
+        /// twice still sends one answer per tap.
         /// </summary>
         protected override void OnAppearing()
         {
+            btnAccept.Clicked -= BtnAccept_Clicked;
             btnAccept.Clicked += BtnAccept_Clicked;
 
+            btnReject.Clicked -= BtnReject_Clicked;
             btnReject.Clicked += BtnReject_Clicked;
         }
 

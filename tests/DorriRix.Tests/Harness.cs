@@ -1,6 +1,7 @@
 using DorriRix;
 using DorriRix.Helpers;
 using DorriRix.Models;
+using DorriRix.Services;
 using DorriRix.Tools;
 using Rg.Plugins.Popup.Services;
 using System;
@@ -9,6 +10,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
+using System.ServiceModel;
 using System.Threading;
 using Xunit;
 
@@ -67,13 +69,19 @@ namespace DorriRix.Tests
             return phone;
         }
 
+        /// <summary>Points the app's SOAP clients at a loopback port where nothing listens, or back at the server stand-in.</summary>
+        public static void ServerReachable(bool reachable)
+        {
+            ServiceHelper.endpointAddress = new EndpointAddress(reachable ? ServerAddress : FreeLoopbackAddress());
+        }
+
         /// <summary>Saves a profile as AddPopupThree does: encrypted, with its name and password.</summary>
-        public static void SaveProfile(string name, string profileId, string password = null)
+        public static void SaveProfile(string name, string profileId, string password = null, string timeStep = "30")
         {
             var profile = new Profile
             {
                 ProfileName = name, ProfileId = profileId, ProfilePass = password, CredentialToken = "T-" + profileId, NameSurname = "Test User",
-                SecretKey = "3132333435363738393031323334353637383930", OtpDigit = "6", TimeStep = "30",
+                SecretKey = "3132333435363738393031323334353637383930", OtpDigit = "6", TimeStep = timeStep,
                 LogoPath = "http://127.0.0.1/logo.png", NotifServiceAddress = ServerAddress, NotifServiceAddress2 = "", PassReq = "0"
             };
             profile.ProfileInfoEncrypt();

@@ -34,6 +34,17 @@ namespace DorriRix.Tests
             string screen = phone.Run("tap 5", "type 1 1002", "type 2 S1002", "tap 3", "type 1 nope", "tap 2");
             Assert.Contains("alert: Alert: The download password is wrong.", screen);
 
+            Harness.ServerReachable(false);
+            screen = phone.Run("tap 5", "type 1 1002", "type 2 S1002", "tap 3");
+            Assert.Contains("alert: Alert: The profile could not be downloaded.", screen);
+            Assert.DoesNotContain("popup", phone.Do(""));
+            Harness.ServerReachable(true);
+            phone.Run("tap 5", "type 1 1002", "type 2 S1002", "tap 3");
+            Harness.ServerReachable(false);
+            Assert.Contains("alert: Alert: The profile could not be downloaded.", phone.Run("type 1 down2", "tap 2"));
+            Assert.DoesNotContain("popup", phone.Do(""));
+            Harness.ServerReachable(true);
+
             screen = phone.Run("tap 5", "type 1 1002", "type 2 S1002", "tap 3", "type 1 down2", "tap 2", "type 1 Bank", "tap 2");
             Assert.Contains("[4] row\n    Bank", screen.Replace("\r", ""));
             Profile stored = App.Database.GetProfileByNameAsync("Bank").Result;
@@ -87,6 +98,13 @@ namespace DorriRix.Tests
             var totp = new Totp(Convert.FromHexString("3132333435363738393031323334353637383930"), step: 30);
             string code = screen.Replace("\r", "").Split('\n').Reverse().First(l => l.Length == 6 && l.All(char.IsDigit));
             Assert.Contains(code, new[] { totp.ComputeTotp(), totp.ComputeTotp(DateTime.UtcNow.AddSeconds(-30)) });
+
+            // Shown again after two periods behind the settings page: the code is the current one.
+            Harness.SaveProfile("Fast", "1002", timeStep: "2");
+            screen = phone.Run("back", "tap 6", "tap 1", "wait 4500", "back");
+            var fast = new Totp(Convert.FromHexString("3132333435363738393031323334353637383930"), step: 2);
+            code = screen.Replace("\r", "").Split('\n').Reverse().First(l => l.Length == 6 && l.All(char.IsDigit));
+            Assert.Contains(code, new[] { fast.ComputeTotp(), fast.ComputeTotp(DateTime.UtcNow.AddSeconds(-2)) });
         }
 
         [Fact]
@@ -118,6 +136,10 @@ namespace DorriRix.Tests
 
             Assert.Contains("== SettingsPage", phone.Run("tap 1", "tap 1", "no"));
             Assert.NotNull(App.Database.GetProfileByNameAsync("Work").Result);
+            Harness.ServerReachable(false);
+            Assert.Contains("The profile could not be deleted.", phone.Run("tap 1", "yes"));
+            Assert.NotNull(App.Database.GetProfileByNameAsync("Work").Result);
+            Harness.ServerReachable(true);
             phone.Run("tap 1", "yes");
             Assert.DoesNotContain("row", phone.Do(""));
             AssertLogged("MobileProfileLogout 1001: logged out");
