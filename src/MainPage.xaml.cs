@@ -10,7 +10,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Plugin.Connectivity;
-using Plugin.Multilingual;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Plugin.Media;
@@ -308,13 +307,6 @@ namespace DorriRix
             var notifications = await App.Database.GetNotificationsAsync();
             foreach (var item in notifications)
             {
-                string format = "dd.MM.yyyy HH:mm:ss";
-                if (CrossMultilingual.Current.CurrentCultureInfo.Name == "en")
-                    format = "MM/dd/yyyy hh:mm:ss tt";
-                else
-                    format = "dd.MM.yyyy HH:mm:ss";
-
-                string date = DateTime.Now.ToString(format);
                 DateHelper.ConvertDate(item.Date, out DateTime result);
                 if (DateTime.Now.CompareTo(result.AddMinutes(1)) > 0)
                 {

@@ -1,7 +1,6 @@
 using DorriRix.Models;
 using DorriRix.Tools;
 using Plugin.Connectivity;
-using Plugin.Multilingual;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using System;
@@ -106,19 +105,6 @@ namespace DorriRix.Helpers
 
                 foreach (var notif in notifList)
                 {
-                    string dateTime_Now_Culture_Format = "";
-                    if (CrossMultilingual.Current.CurrentCultureInfo.Name=="en")
-                    {
-                        dateTime_Now_Culture_Format = "MM/dd/yyyy hh:mm:ss tt";
-                    }
-                    else
-                    {
-                        dateTime_Now_Culture_Format = "dd.MM.yyyy HH:mm:ss";
-                    }
-
-                    DateTime dt_date_now = DateTime.Now;
-                    string date_string_now = dt_date_now.ToString(dateTime_Now_Culture_Format);
-
                     DateTime dt_date_notif;
                     DateHelper.ConvertDate(notif.Date, out dt_date_notif);
                     DateTime dt_date_notif_Added1Minute = dt_date_notif.AddMinutes(1);
