@@ -101,8 +101,7 @@ namespace DorriRix
         {
             if (CrossConnectivity.Current.IsConnected)
             {
-                var popupThree = new AddPopupFirst();
-                await Navigation.PushPopupAsync(popupThree);
+                await Navigation.PushPopupAsync(new AddPopupFirst());
             }
             else
             {
@@ -270,7 +269,7 @@ namespace DorriRix
                         {
                             Profile restoreProfile = new Profile();
                             restoreProfile.ProfileInfoDecrypt(profile);
-                            TempClass.PassReq = restoreProfile.PassReq == "1" ? true : false;
+                            TempClass.PassReq = restoreProfile.PassReq == "1";
                             TempClass.profile = restoreProfile;
                             model.ErrorCode = 1;
                             return model;
@@ -337,14 +336,12 @@ namespace DorriRix
 
         private async void Language_Clicked(object sender, EventArgs e)
         {
-            LanguagePopup lp = new LanguagePopup();
-            await Navigation.PushPopupAsync(lp);
+            await Navigation.PushPopupAsync(new LanguagePopup());
         }
 
         private async void Information_Clicked(object sender, EventArgs e)
         {
-            Information lp = new Information();
-            await Navigation.PushPopupAsync(lp);
+            await Navigation.PushPopupAsync(new Information());
         }
     }
 }

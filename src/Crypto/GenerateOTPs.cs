@@ -14,10 +14,7 @@ namespace DorriRix.Crypto
             byte[] key = convertHexStringtoByteArray(secretKey);
             // The period is parsed as a 32-bit value, so a step such as "30" gives a new code
             // every 30 seconds.
-            long timestep = Convert.ToInt32(timeStep);
-            var totp = new Totp(key, step: (int)timestep, mode: OtpHashMode.Sha1, totpSize: Convert.ToInt32(digits)).ComputeTotp();
-
-            return totp;
+            return new Totp(key, step: Convert.ToInt32(timeStep), mode: OtpHashMode.Sha1, totpSize: Convert.ToInt32(digits)).ComputeTotp();
         }
 
         /// <summary>

@@ -136,10 +136,7 @@ namespace DorriRix.Helpers
         {
             if (profileID != string.Empty && status != string.Empty)
             {
-                if (await App.NotificationSoap.SetNotificationStatusAsync(profileID, refCode, status))
-                    return true;
-                else
-                    return false;
+                return await App.NotificationSoap.SetNotificationStatusAsync(profileID, refCode, status);
             }
             return false;
         }
@@ -169,8 +166,7 @@ namespace DorriRix.Helpers
                     }
                     else
                     {
-                        Loading page = new Loading();
-                        await App.Current.MainPage.Navigation.PushPopupAsync(page);
+                        await App.Current.MainPage.Navigation.PushPopupAsync(new Loading());
                         string response = Crypto.Process.Encrypt(Crypto.GenerateOTPs.GenerateTOTP(profile.Result.SecretKey, profile.Result.OtpDigit, profile.Result.TimeStep), profileID);
 
                         if (await SetNotificationStatusAsync(profileID, refCode, response))
@@ -217,8 +213,7 @@ namespace DorriRix.Helpers
                     }
                     else
                     {
-                        Loading page = new Loading();
-                        await App.Current.MainPage.Navigation.PushPopupAsync(page);
+                        await App.Current.MainPage.Navigation.PushPopupAsync(new Loading());
                         string response = Crypto.Process.Encrypt("0", profileID);
 
                         if (await SetNotificationStatusAsync(profileID, refCode, response))

@@ -87,8 +87,7 @@ namespace DorriRix.Pages
             {
                 if (await App.Current.MainPage.DisplayAlert(AppResources.DeleteProfile, AppResources.DeleteProfileQuestion, AppResources.Yes, AppResources.No))
                 {
-                    Tools.Loading lp = new Tools.Loading();
-                    await Navigation.PushPopupAsync(lp);
+                    await Navigation.PushPopupAsync(new Tools.Loading());
                     // The server is contacted only when at least one local row was deleted; with
                     // zero rows the loading popup is not popped here.
                     if (await App.Database.DeleteProfileAsync(Tools.TempClass.profile) > 0)
@@ -161,8 +160,7 @@ namespace DorriRix.Pages
             {
                 if (await App.Current.MainPage.DisplayAlert(AppResources.RemovePassword, AppResources.RemoveProfilePassQuestion, AppResources.Yes, AppResources.No))
                 {
-                    Tools.Loading lp = new Tools.Loading();
-                    await Navigation.PushPopupAsync(lp);
+                    await Navigation.PushPopupAsync(new Tools.Loading());
                     // A copy of the shared TempClass profile is encrypted and saved, so a failed
                     // save leaves the profile in memory as it was.
                     var profile = new Profile(Tools.TempClass.profile);

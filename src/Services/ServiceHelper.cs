@@ -18,8 +18,7 @@ namespace DorriRix.Services
         /// </summary>
         public async Task<ICreateProfileCredentialResponse> GetProfileCredentialAsync(string profileID, string stampID)
         {
-            var response = await App.ProfileSoapService.CreateCredential(profileID, stampID);
-            return response;
+            return await App.ProfileSoapService.CreateCredential(profileID, stampID);
         }
     }
 }

@@ -246,7 +246,7 @@ namespace DorriRix.Tools
 
                         // Only the exact string "1" sets PassReq. Any other value, including null,
                         // means no password.
-                        TempClass.PassReq = (prfl_dc.PassReq == "1") ? true : false;
+                        TempClass.PassReq = prfl_dc.PassReq == "1";
                         TempClass.profile = prfl_dc;
 
                         returnModel.ErrorCode = 1;

@@ -206,7 +206,7 @@ namespace DorriRix.Tools
                 profile.ProfileInfoDecrypt(profileInfo);
                 // Only the exact string "1" turns PassReq on. Any other value, including empty,
                 // gives false.
-                TempClass.PassReq = profile.PassReq == "1" ? true : false;
+                TempClass.PassReq = profile.PassReq == "1";
                 TempClass.profile = profile;
                 errorModels.ErrorCode = 1;
                 return errorModels;
