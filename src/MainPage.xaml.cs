@@ -257,13 +257,13 @@ namespace DorriRix
                 TempClass.ProfileID = profileId;
                 TempClass.StampID = profileStamp;
                 ServiceHelper _serviceHelper = new ServiceHelper();
-                var profileR = await _serviceHelper.GetProfileCredentialAsync(profileId, profileStamp);
-                if (!string.IsNullOrEmpty(profileR.CreateProfileCredentialResult) && !profileR.CreateProfileCredentialResult.Contains("ERROR"))
+                var profileCred = await _serviceHelper.GetProfileCredentialAsync(profileId, profileStamp);
+                if (!string.IsNullOrEmpty(profileCred.CreateProfileCredentialResult) && !profileCred.CreateProfileCredentialResult.Contains("ERROR"))
                 {
-                    if (profileR.CreateProfileCredentialResult.Substring(0, 3) == "ID:")
+                    if (profileCred.CreateProfileCredentialResult.Substring(0, 3) == "ID:")
                     {
                         TempClass.ProfilePass = "PROFILE_KEY_PLACEHOLDER";
-                        TempClass.Credential = Crypto.Process.Decrypt(profileR.CreateProfileCredentialResult.Substring(3), TempClass.ProfilePass);
+                        TempClass.Credential = Crypto.Process.Decrypt(profileCred.CreateProfileCredentialResult.Substring(3), TempClass.ProfilePass);
                         var profile = await App.ProfileSoapService.GetProfile(TempClass.Credential);
                         if (profile.ErrorCode == "")
                         {
@@ -284,7 +284,7 @@ namespace DorriRix
                     else
                     {
                         TempClass.DownPassReq = true;
-                        TempClass.Credential = profileR.CreateProfileCredentialResult;
+                        TempClass.Credential = profileCred.CreateProfileCredentialResult;
                         model.ErrorCode = 3;
                         return model;
                     }
@@ -292,7 +292,7 @@ namespace DorriRix
                 else
                 {
                     model.ErrorCode = 4;
-                    model.ErrorString = profileR.CreateProfileCredentialResult;
+                    model.ErrorString = profileCred.CreateProfileCredentialResult;
                     return model;
                 }
             }

@@ -3,7 +3,7 @@ namespace DorriRix.Helpers
 {
     public static class ProfileHelper
     {
-        public static string GetProfileNotifAddressAsync(string _profileID,int i)
+        public static string GetProfileNotifAddress(string _profileID,int i)
         {
             Task<DorriRix.Models.Profile> profile = App.Database.GetProfileByProfileIDAsync(_profileID);
             profile.Result.ProfileInfoDecrypt();

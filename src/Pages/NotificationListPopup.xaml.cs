@@ -30,25 +30,25 @@ namespace DorriRix.Pages
         {
             if (e.SelectedItem != null)
             {
-                var itm = e.SelectedItem as NotificationViewModel;
+                var item = e.SelectedItem as NotificationViewModel;
                 // Clearing the selection raises ItemSelected again with null, which the check
                 // above ignores; it also lets the same row be tapped again.
                 notificationListView.SelectedItem = null;
-                var prof = App.Database.GetProfileByProfileIDAsync(itm.ProfileID);
+                var profile = App.Database.GetProfileByProfileIDAsync(item.ProfileID);
                 // Decrypt before ProfilePass and ProfileName are read below.
-                prof.Result.ProfileInfoDecrypt(); 
-                var not = await App.Database.GetNotificationAsync(itm.RefCode);
+                profile.Result.ProfileInfoDecrypt(); 
+                var notification = await App.Database.GetNotificationAsync(item.RefCode);
                 // A non-empty password sends the user to the password prompt before the details.
-                if (!String.IsNullOrEmpty(prof.Result.ProfilePass))
+                if (!String.IsNullOrEmpty(profile.Result.ProfilePass))
                 {
-                    TempClass.profile = prof.Result;
-                    NotificationModel newNotif = new NotificationModel(prof.Result.ProfileName, not.ServiceType, not.Date, itm.RefCode, not.ClientIP, not.RequestIP, not.Username, not.Application);
+                    TempClass.profile = profile.Result;
+                    NotificationModel newNotif = new NotificationModel(profile.Result.ProfileName, notification.ServiceType, notification.Date, item.RefCode, notification.ClientIP, notification.RequestIP, notification.Username, notification.Application);
                     await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(new PasswordPopup(true, "", newNotif, TempClass.profile.ProfileName), true);
                 }
                 else
                 {
-                    NotificationModel newNotif = new NotificationModel(prof.Result.ProfileName, not.ServiceType, not.Date, itm.RefCode, not.ClientIP, not.RequestIP, not.Username, not.Application);
-                    await Navigation.PushPopupAsync(new NotificationScreen(newNotif.ToString(), itm.ProfileID, itm.RefCode), true);
+                    NotificationModel newNotif = new NotificationModel(profile.Result.ProfileName, notification.ServiceType, notification.Date, item.RefCode, notification.ClientIP, notification.RequestIP, notification.Username, notification.Application);
+                    await Navigation.PushPopupAsync(new NotificationScreen(newNotif.ToString(), item.ProfileID, item.RefCode), true);
                 }
             }
         }
@@ -67,10 +67,10 @@ namespace DorriRix.Pages
                     // stored more than once.
                     if (model.Where(x => x.RefCode == item.RefCode).Count() == 0)
                     {
-                        var prof = await App.Database.GetProfileByNameAsync(item.ProfileName);
+                        var profile = await App.Database.GetProfileByNameAsync(item.ProfileName);
                         model.Add(new NotificationViewModel()
                         { 
-                            ProfileID = prof.ProfileId,
+                            ProfileID = profile.ProfileId,
                             RefCode = item.RefCode, 
                             Message = String.Format(AppResources.NotificationMessageText2, item.ProfileName, item.RefCode, item.Date, item.Application),
                         });

@@ -12,7 +12,7 @@ namespace DorriRix.Pages
     public partial class ProfilePage : ContentPage
     {
         public static int time;
-        public static int tempTime;
+        public static int remainingTime;
         public static double progressStep;
         Timer timer;
         public Profile profile = TempClass.profile;
@@ -42,12 +42,12 @@ namespace DorriRix.Pages
                 
                 timer = new Timer();
                 profileNameSurname.Text = AppResources.Dear + profile.NameSurname;
-                tempTime = CalculateTime();
-                timerLabel.Text = tempTime.ToString() + AppResources.PassRefresh_Text;
+                remainingTime = CalculateTime();
+                timerLabel.Text = remainingTime.ToString() + AppResources.PassRefresh_Text;
                 timerProgress.ProgressColor = Color.FromHex("ff5300");
                 // Each tick adds this step, so the bar fills by the period's end. For example, 25
                 // seconds left gives 0.04 per tick.
-                progressStep = 1.0 / tempTime;
+                progressStep = 1.0 / remainingTime;
 
                 GenerateOTP();
             }
@@ -59,7 +59,7 @@ namespace DorriRix.Pages
             Device.BeginInvokeOnMainThread(() =>
             {
                 timerProgress.Progress += progressStep;
-                timerLabel.Text = tempTime.ToString() + AppResources.PassRefresh_Text;
+                timerLabel.Text = remainingTime.ToString() + AppResources.PassRefresh_Text;
             });
             // A position inside the period lower than at the last tick means a new period has
             // begun, even when a tick skipped its first second, so the code is regenerated then.
@@ -68,7 +68,7 @@ namespace DorriRix.Pages
             if (time < lastTime)
             {
                 GenerateOTP();
-                progressStep = 1.0 / tempTime;
+                progressStep = 1.0 / remainingTime;
             }
         }
         public int CalculateTime()
@@ -86,14 +86,14 @@ namespace DorriRix.Pages
 
             // TimeStep must convert to a positive integer. Zero makes the modulo throw
             // DivideByZeroException.
-            int tt = Convert.ToInt32(profile.TimeStep);
+            int step = Convert.ToInt32(profile.TimeStep);
 
             // Seconds since the Unix epoch, modulo the step, give the position inside the current
-            // period. For example, a step of 30 at second 95 gives time 5 and tempTime 25.
-            time = (int)DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalSeconds % tt;
+            // period. For example, a step of 30 at second 95 gives time 5 and remainingTime 25.
+            time = (int)DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalSeconds % step;
 
-            tempTime = tt - time;
-            return tempTime;
+            remainingTime = step - time;
+            return remainingTime;
         }
         void GenerateOTP()
         {

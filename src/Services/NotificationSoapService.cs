@@ -35,11 +35,11 @@ namespace DorriRix.Services
         {
             try
             {
-                return await Call(ProfileHelper.GetProfileNotifAddressAsync(profileId, 0), call);
+                return await Call(ProfileHelper.GetProfileNotifAddress(profileId, 0), call);
             }
             catch (Exception)
             {
-                return await Call(ProfileHelper.GetProfileNotifAddressAsync(profileId, 1), call);
+                return await Call(ProfileHelper.GetProfileNotifAddress(profileId, 1), call);
             }
         }
 

@@ -114,19 +114,19 @@ namespace DorriRix.Tools
 
             grid.Children.Add(submit, 1, 2);
 
-            var stackLayout1 = new StackLayout {
+            var stackLayout = new StackLayout {
                 BackgroundColor = Color.White,
                 WidthRequest=300,
                 VerticalOptions=LayoutOptions.Center,
                 HorizontalOptions=LayoutOptions.Center
             };
 
-            stackLayout1.Children.Add(stepText);
-            stackLayout1.Children.Add(mainBox);
-            stackLayout1.Children.Add(mainLabel);
-            stackLayout1.Children.Add(grid);
+            stackLayout.Children.Add(stepText);
+            stackLayout.Children.Add(mainBox);
+            stackLayout.Children.Add(mainLabel);
+            stackLayout.Children.Add(grid);
 
-            mainFrame.Content = stackLayout1;
+            mainFrame.Content = stackLayout;
             this.Content = mainFrame;
         }
 
@@ -236,25 +236,25 @@ namespace DorriRix.Tools
                     // "xyz".
                     TempClass.Credential = Crypto.Process.Decrypt(profileCred.CreateProfileCredentialResult.Substring(3), "PROFILE_KEY_PLACEHOLDER");
 
-                    var prfl = await App.ProfileSoapService.GetProfile(TempClass.Credential);
+                    var profileInfo = await App.ProfileSoapService.GetProfile(TempClass.Credential);
                     // An empty ErrorCode means success. Any other value is passed back in
                     // ErrorString with code 4.
-                    if (prfl.ErrorCode == "")
+                    if (profileInfo.ErrorCode == "")
                     {
-                        var prfl_dc = new Profile();
-                        prfl_dc.ProfileInfoDecrypt(prfl);
+                        var profile = new Profile();
+                        profile.ProfileInfoDecrypt(profileInfo);
 
                         // Only the exact string "1" sets PassReq. Any other value, including null,
                         // means no password.
-                        TempClass.PassReq = prfl_dc.PassReq == "1";
-                        TempClass.profile = prfl_dc;
+                        TempClass.PassReq = profile.PassReq == "1";
+                        TempClass.profile = profile;
 
                         returnModel.ErrorCode = 1;
                         return returnModel;
                     }
                     else {                        
                         returnModel.ErrorCode = 4;
-                        returnModel.ErrorString = prfl.ErrorCode;
+                        returnModel.ErrorString = profileInfo.ErrorCode;
                         return returnModel;
                     }
                 }

@@ -159,7 +159,7 @@ namespace DorriRix.Tools
                 // Submit sits in row 3, below the name row and the two password rows.
                 grid.Children.Add(submit, 1, 3);
 
-                var stackLayout1 = new StackLayout
+                var stackLayout = new StackLayout
                 {
                     BackgroundColor = Color.White,
                     WidthRequest = 300,
@@ -167,12 +167,12 @@ namespace DorriRix.Tools
                     HorizontalOptions = LayoutOptions.Center
                 };
 
-                stackLayout1.Children.Add(stepText);
-                stackLayout1.Children.Add(mainBox);
-                stackLayout1.Children.Add(mainLabel);
-                stackLayout1.Children.Add(grid);
+                stackLayout.Children.Add(stepText);
+                stackLayout.Children.Add(mainBox);
+                stackLayout.Children.Add(mainLabel);
+                stackLayout.Children.Add(grid);
 
-                mainFrame.Content = stackLayout1;
+                mainFrame.Content = stackLayout;
                 this.Content = mainFrame;
             }
             else {
@@ -254,7 +254,7 @@ namespace DorriRix.Tools
                 // Without password fields, submit moves up to row 1, directly under the name.
                 grid.Children.Add(submit, 1, 1);
 
-                var stackLayout1 = new StackLayout
+                var stackLayout = new StackLayout
                 {
                     BackgroundColor = Color.White,
                     WidthRequest = 300,
@@ -262,12 +262,12 @@ namespace DorriRix.Tools
                     HorizontalOptions = LayoutOptions.Center
                 };
 
-                stackLayout1.Children.Add(stepText);
-                stackLayout1.Children.Add(mainBox);
-                stackLayout1.Children.Add(mainLabel);
-                stackLayout1.Children.Add(grid);
+                stackLayout.Children.Add(stepText);
+                stackLayout.Children.Add(mainBox);
+                stackLayout.Children.Add(mainLabel);
+                stackLayout.Children.Add(grid);
 
-                mainFrame.Content = stackLayout1;
+                mainFrame.Content = stackLayout;
                 this.Content = mainFrame;
             }            
         }

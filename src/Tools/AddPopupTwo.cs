@@ -66,7 +66,7 @@ namespace DorriRix.Tools
                 ColumnDefinitions = columnDefinitionCollection
             };
 
-            Label downPassLabel2 = new Label
+            Label downPassText = new Label
             {
                 Text = AppResources.DownPass,
                 TextColor = Color.Black,
@@ -95,7 +95,7 @@ namespace DorriRix.Tools
                 CornerRadius = 12,
             };
 
-            grid.Children.Add(downPassLabel2, 0, 0);
+            grid.Children.Add(downPassText, 0, 0);
             grid.Children.Add(downPass, 1, 0);
             grid.Children.Add(submit, 1, 1);
 

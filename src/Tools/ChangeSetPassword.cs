@@ -62,7 +62,7 @@ namespace DorriRix.Tools
                 ColumnDefinitions = columnDefinitionCollection
             };
 
-            Label downPassLabel = new Label
+            Label newPasswordLabel = new Label
             {
                 Text = AppResources.ProfilePass,
                 TextColor = Color.Black,
@@ -84,7 +84,7 @@ namespace DorriRix.Tools
                 Keyboard = Keyboard.Numeric
             };
 
-            Label downPassLabel2 = new Label
+            Label reNewPasswordLabel = new Label
             {
                 Text = AppResources.ProfilePassRepeat,
                 TextColor = Color.Black,
@@ -122,9 +122,9 @@ namespace DorriRix.Tools
                 CornerRadius = 12,
             };
 
-            grid.Children.Add(downPassLabel, 0, 0);
+            grid.Children.Add(newPasswordLabel, 0, 0);
             grid.Children.Add(newPassword, 1, 0);
-            grid.Children.Add(downPassLabel2, 0, 1);
+            grid.Children.Add(reNewPasswordLabel, 0, 1);
             grid.Children.Add(reNewPassword, 1, 1);
             grid.Children.Add(submit, 1, 2);
             grid.Children.Add(cancel, 0, 2);

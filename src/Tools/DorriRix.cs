@@ -440,11 +440,11 @@ namespace DorriRix.Tools
             {
                 notModel = model;
 
-                submit.Clicked += Submit_Clicked2;
+                submit.Clicked += NotificationSubmit_Clicked;
             }
             else if (type == "qrcode")
             {
-                submit.Clicked += Submit_Clicked3;
+                submit.Clicked += QrCodeSubmit_Clicked;
             }
             else
             {
@@ -482,7 +482,7 @@ namespace DorriRix.Tools
             }
         }
 
-        private async void Submit_Clicked2(object sender, EventArgs e)
+        private async void NotificationSubmit_Clicked(object sender, EventArgs e)
         {
             await Navigation.PopPopupAsync();
             await Application.Current.MainPage.Navigation.PushPopupAsync(new Loading());
@@ -502,7 +502,7 @@ namespace DorriRix.Tools
             }
         }
 
-        private async void Submit_Clicked3(object sender, EventArgs e)
+        private async void QrCodeSubmit_Clicked(object sender, EventArgs e)
         {
             await Navigation.PopPopupAsync();
             await Application.Current.MainPage.Navigation.PushPopupAsync(new Loading());
