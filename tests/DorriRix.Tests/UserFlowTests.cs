@@ -6,15 +6,15 @@ using Xunit;
 
 namespace DorriRix.Tests
 {
-    /// <summary>One test a job of ../shared/jobs.md, through the phone stand-in against the server stand-in.</summary>
-    public class JobTests
+    /// <summary>What a user does with the app, through the phone stand-in against the server stand-in.</summary>
+    public class UserFlowTests
     {
         const string Request = "serviceType=VPN clientIP=10.0.0.5 requestIP=192.0.2.1 username=ayse applicationName=Portal";
 
         static void AssertLogged(string line) => Assert.Contains(line, Harness.Server.Log);
 
         [Fact]
-        public void Job1BadgeCountsRequestsYoungerThanAMinuteAndDropsOlder()
+        public void BadgeCountsRequestsYoungerThanAMinuteAndDropsOlder()
         {
             Harness.Fresh();
             Harness.SaveProfile("Work", "1001");
@@ -26,7 +26,7 @@ namespace DorriRix.Tests
         }
 
         [Fact]
-        public void Job2AddsProfileWithDownloadPasswordAfterAWrongOne()
+        public void AddsProfileWithDownloadPasswordAfterAWrongOne()
         {
             Harness.Fresh();
             var phone = Harness.StartPhone();
@@ -55,7 +55,7 @@ namespace DorriRix.Tests
         }
 
         [Fact]
-        public void Job2ProfileWithPassReqNeedsMatchingPasswordOfSixDigits()
+        public void ProfileWithPassReqNeedsMatchingPasswordOfSixDigits()
         {
             Harness.Fresh();
             var phone = Harness.StartPhone();
@@ -71,7 +71,7 @@ namespace DorriRix.Tests
         }
 
         [Fact]
-        public void Job3AddsProfileByQrCodeAndRefusesOtherText()
+        public void AddsProfileByQrCodeAndRefusesOtherText()
         {
             Harness.Fresh();
             var phone = Harness.StartPhone();
@@ -83,7 +83,7 @@ namespace DorriRix.Tests
         }
 
         [Fact]
-        public void Job4ShowsTheProfilesCodeAfterItsPassword()
+        public void ShowsTheProfilesCodeAfterItsPassword()
         {
             Harness.Fresh();
             Harness.SaveProfile("Work", "1001", "123456");
@@ -108,7 +108,7 @@ namespace DorriRix.Tests
         }
 
         [Fact]
-        public void Job5ApprovesWebLoginByQrCode()
+        public void ApprovesWebLoginByQrCode()
         {
             Harness.Fresh();
             Harness.SaveProfile("Work", "1001");
@@ -120,7 +120,7 @@ namespace DorriRix.Tests
         }
 
         [Fact]
-        public void Job6SetsAndRemovesPasswordAndDeletesProfileAfterYes()
+        public void SetsAndRemovesPasswordAndDeletesProfileAfterYes()
         {
             Harness.Fresh();
             Harness.SaveProfile("Work", "1001");
@@ -146,7 +146,7 @@ namespace DorriRix.Tests
         }
 
         [Fact]
-        public void Job7AnswersRequestWhileTheAppIsOpen()
+        public void AnswersRequestWhileTheAppIsOpen()
         {
             Harness.Fresh();
             Harness.SaveProfile("Work", "1001");
@@ -168,7 +168,7 @@ namespace DorriRix.Tests
         }
 
         [Fact]
-        public void Job8ListsPendingRequestsAndAnswersFromTheList()
+        public void ListsPendingRequestsAndAnswersFromTheList()
         {
             Harness.Fresh();
             Harness.SaveProfile("Work", "1001");
@@ -184,7 +184,7 @@ namespace DorriRix.Tests
         }
 
         [Fact]
-        public void Job9AnswersFromNotificationButtonsAndAlertsWhenRefused()
+        public void AnswersFromNotificationButtonsAndAlertsWhenRefused()
         {
             Harness.Fresh();
             Harness.SaveProfile("Work", "1001");
@@ -201,7 +201,7 @@ namespace DorriRix.Tests
         }
 
         [Fact]
-        public void Job9ButtonsStillAnswerAfterPasswordPopups()
+        public void ButtonsStillAnswerAfterPasswordPopups()
         {
             Harness.Fresh();
             Harness.SaveProfile("Work", "1001");
@@ -219,7 +219,7 @@ namespace DorriRix.Tests
         }
 
         [Fact]
-        public void Job10LanguageAppliesAtTheNextStart()
+        public void LanguageAppliesAtTheNextStart()
         {
             Harness.Fresh();
             var phone = Harness.StartPhone();
