@@ -4,6 +4,7 @@ using Plugin.Connectivity;
 using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -120,22 +121,12 @@ namespace DorriRix.Pages
                             }
                             else
                             {
-                                Profile restored = new Profile(Tools.TempClass.profile);
-                                restored.ProfileInfoEncrypt();
-                                await App.Database.SaveProfileAsync(restored);
-                                ProfileSettings.SelectedItem = null;
-                                await Navigation.PopPopupAsync();
-                                await App.Current.MainPage.DisplayAlert(AppResources.DeleteProfile, AppResources.ErrorDeleteProfile, AppResources.OK);
+                                await RestoreDeletedProfile();
                             }
                         }
                         catch
                         {
-                            Profile restored = new Profile(Tools.TempClass.profile);
-                            restored.ProfileInfoEncrypt();
-                            await App.Database.SaveProfileAsync(restored);
-                            ProfileSettings.SelectedItem = null;
-                            await Navigation.PopPopupAsync();
-                            await App.Current.MainPage.DisplayAlert(AppResources.DeleteProfile, AppResources.ErrorDeleteProfile, AppResources.OK);
+                            await RestoreDeletedProfile();
                         }
                     }
                 }
@@ -148,6 +139,20 @@ namespace DorriRix.Pages
                 ProfileSettings.SelectedItem = null;
                 await App.Current.MainPage.DisplayAlert(AppResources.Alert, AppResources.InternetError, AppResources.OK);
             }
+        }
+
+        /// <summary>
+        /// Saves an encrypted copy of the profile back after a failed delete, so the profile in
+        /// memory stays readable, and shows the error.
+        /// </summary>
+        private async Task RestoreDeletedProfile()
+        {
+            Profile restored = new Profile(Tools.TempClass.profile);
+            restored.ProfileInfoEncrypt();
+            await App.Database.SaveProfileAsync(restored);
+            ProfileSettings.SelectedItem = null;
+            await Navigation.PopPopupAsync();
+            await App.Current.MainPage.DisplayAlert(AppResources.DeleteProfile, AppResources.ErrorDeleteProfile, AppResources.OK);
         }
 
         /// <summary>
