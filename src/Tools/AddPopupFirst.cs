@@ -168,7 +168,7 @@ namespace DorriRix.Tools
             await this.Navigation.PushPopupAsync(loading);
 
             // CheckProfileInfo only returns codes 1 to 4. Any other code would leave the loading
-            // popup open; a failed service call closes it and shows the download error.
+            // popup open; a failed service call takes code 4, the download error.
             ErrorModels info;
             try
             {
@@ -176,9 +176,7 @@ namespace DorriRix.Tools
             }
             catch (Exception)
             {
-                await Navigation.PopPopupAsync();
-                await Application.Current.MainPage.DisplayAlert(AppResources.Alert, AppResources.ErrorProfileDownload, AppResources.OK);
-                return;
+                info = new ErrorModels { ErrorCode = 4 };
             }
             switch (info.ErrorCode)
             {
