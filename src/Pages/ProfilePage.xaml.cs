@@ -45,11 +45,6 @@ namespace DorriRix.Pages
                 remainingTime = CalculateTime();
                 timerLabel.Text = remainingTime.ToString() + AppResources.PassRefresh_Text;
                 timerProgress.ProgressColor = Color.FromHex("ff5300");
-                // Each tick adds this step, so the bar fills by the period's end. For example, 25
-                // seconds left gives 0.04 per tick.
-                progressStep = 1.0 / remainingTime;
-
-                GenerateOTP();
             }
         }
         public void timerElapsed(object o, EventArgs e)
@@ -114,7 +109,8 @@ namespace DorriRix.Pages
             base.OnAppearing();
             profileLogo.Source = ImageSource.FromUri(new Uri(profile.LogoPath));
             // The code and the bar start again for the current period, which may have changed
-            // while the page was hidden.
+            // while the page was hidden. Each tick adds this step, so the bar fills by the
+            // period's end. For example, 25 seconds left gives 0.04 per tick.
             progressStep = 1.0 / CalculateTime();
             GenerateOTP();
             timer.Interval = 1000;
